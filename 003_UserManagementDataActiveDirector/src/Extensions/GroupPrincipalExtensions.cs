@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.DirectoryServices;
+using System.DirectoryServices.AccountManagement;
+using System.Security.Principal;
+using ProjectBase.Tools.Logging;
+using UserManagement.Data.ActiveDirectory.Model;
+using Authentication.Utils;
+
+namespace UserManagement.Data.ActiveDirectory.Extensions
+{
+    public static class GroupPrincipalExtensions
+    {
+        public static List<LightUserPrincipal> GetAllMembers(this GroupPrincipal groupPrincipal)
+        {
+            return GetAllMembers(groupPrincipal.Context, groupPrincipal.Name);
+        }
+
+        /// <summary>
+        /// Recursive expansion: nested groups are followed by their cn, so a user reachable through
+        /// several paths appears more than once, and a group cycle recurses without end.
+        /// </summary>
+        public static List<LightUserPrincipal> GetAllMembers(PrincipalContext context, string groupName)
+        {
+            var list = new List<LightUserPrincipal>();
+            var gp = GroupPrincipal.FindByIdentity(context, IdentityType.Name, groupName);
+            // An unknown group name yields an empty list rather than an error.
+            if (gp != null)
+            {
+                var foundGroup = new DirectoryEntry("LDAP://" + context.ConnectedServer + "/" + gp.DistinguishedName);
+                // Members is invoked on the underlying ADSI object, which returns every direct
+                // member of the group, users and groups alike.
+                var members = foundGroup.Invoke("Members", null);
+
+                foundGroup.UsePropertyCache = true;
+
+                ((Logger)LoggerHelper.Logger).LogInfo(String.Format(" --> Load group:{0}", groupName));
+
+                foreach (var res in (System.Collections.IEnumerable)members)
+                {
+                    // A member that fails to load is logged and skipped, so one bad entry does not
+                    // drop the rest of the group.
+                    try
+                    {
+                        var d = new DirectoryEntry(res);
+                        // Only user and group members are kept; other schema classes are ignored.
+                        switch (d.SchemaClassName)
+                        {
+                            case "user":
+                                var mail = d.Properties["mail"].Value;
+
+                                var name = d.Properties["name"].Value;
+                                
+                                // objectGuid and objectSid are read as raw byte arrays; if either
+                                // is missing the cast or constructor throws and the member is
+                                // skipped by the catch.
+                                list.Add(new LightUserPrincipal
+                                {
+                                    Guid = new Guid((byte[])(d.Properties["objectGuid"].Value)),
+                                    Name = name == null ? null : name.ToString(),
+                                    Sid = new SecurityIdentifier((byte[]) d.Properties["objectSid"].Value, 0),
+                                    EmailAddress = mail == null ? null : mail.ToString(),
+                                });
+                                break;
+                            case "group":
+                                // The nested group is looked up by cn, not by its distinguished
+                                // name.
+                                list.AddRange(GetAllMembers(context, d.Properties["cn"].Value.ToString()));
+                                break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ((Logger)LoggerHelper.Logger).LogInfo(ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine + res);
+                    }
+                }
+            }
+            return list;
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System.DirectoryServices.AccountManagement;
+using System.Collections.Generic;
+using System.Linq;
+using Authentication.Utils;
+using ProjectBase.Tools.Logging;
+
+namespace UserManagement.Data.ActiveDirectory.Repositories
+{
+    public class GroupRepository
+    {
+        private readonly PrincipalContext _principalContext;
+
+        public GroupRepository(PrincipalContext context)
+        {
+            _principalContext = context;
+        }
+
+        /// <summary>
+        /// Loads every group in the context with a wildcard name search. The result is materialised
+        /// into a list because it is joined twice.
+        /// </summary>
+        public List<GroupPrincipal> GetGroups()
+        {
+            ((Logger)LoggerHelper.Logger).LogInfo("Loading all groups...");
+
+            var groupPrincipal = new GroupPrincipal(_principalContext) { Name = "*" };
+            var principalSearcher = new PrincipalSearcher(groupPrincipal);
+            var groups = principalSearcher.FindAll().OfType<GroupPrincipal>().ToList();
+
+            return groups;
+        }
+    }
+}
