@@ -6,11 +6,10 @@ using Authentication.Behavior;
 using Authentication.Common;
 using Authentication.Utils;
 using Castle.Core.Resource;
+using Castle.MicroKernel;
 using Castle.Windsor;
 using Castle.Windsor.Configuration.Interpreters;
-using ProjectBase.Configuration;
 using ProjectBase.Status;
-using ProjectBase.Threading;
 using ProjectBase.Tools.Logging;
 using ProjectBase.WCF;
 using ProjectBase.WCF.Behavior;
@@ -84,9 +83,9 @@ namespace Authentication
                            var domainName = ipGlobalProperties.DomainName;
                                 var principalContext =
                                            new System.DirectoryServices.AccountManagement.PrincipalContext(System.DirectoryServices.AccountManagement.ContextType.Domain, domainName);
-                            IDataManager idataManager = _container.Resolve<UserManagement.Core.Data.DataManagement.IDataManager>(new { context = principalContext });
+                            IDataManager idataManager = _container.Resolve<UserManagement.Core.Data.DataManagement.IDataManager>(Arguments.FromProperties(new { context = principalContext }));
                             _service = _container.Resolve<LogicService>(
-                                new { dataManager = idataManager });
+                                Arguments.FromProperties(new { dataManager = idataManager }));
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();

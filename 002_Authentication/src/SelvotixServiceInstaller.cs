@@ -4,8 +4,6 @@ using System.ServiceProcess;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
-using ProjectBase.Config.Service;
-using ProjectBase.Configuration;
 using ProjectBase.Install;
 using ProjectBase.Tools.Logging;
 

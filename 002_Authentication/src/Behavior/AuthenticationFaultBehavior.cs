@@ -2,7 +2,6 @@ using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using Authentication.Utils;
-using ProjectBase.Configuration;
 using ProjectBase.WCF.Behavior;
 
 namespace Authentication.Behavior

@@ -25,14 +25,14 @@ namespace UserManagement.DataManagement.ActiveDirectory.DataManagers
         /// Provides the data managers for the Active Directory membership provider.        
         /// </summary>
         /// <param name="unitOfWorkFactory"></param>
-        /// <param name="principalContext"></param>
-        public DataManager(UnitOfWorkFactory unitOfWorkFactory, PrincipalContext principalContext)
+        /// <param name="context">The directory, given as "context" when the data manager is resolved.</param>
+        public DataManager(UnitOfWorkFactory unitOfWorkFactory, PrincipalContext context)
         {
             _unitOfWorkFactory = unitOfWorkFactory;
             _cache = new DataManagement.Cache.CacheManager(unitOfWorkFactory);
             // The directory cache reads roles and groups from _cache. Building it here starts the
             // directory load at once.
-            _adCache = new CacheManager(_cache, principalContext);
+            _adCache = new CacheManager(_cache, context);
         }
 
         public IUserDataManager UserDataManager

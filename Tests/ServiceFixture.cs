@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Authentication.Common;
+using ProfileManagement.Common;
+using UserManagement.Common;
+using UserManagement.Data;
+using UserManagement.DataManagement.DataManagers;
+using UserManagement.Logic;
+using Xunit;
+
+namespace Authentication.Tests
+{
+    /// <summary>
+    /// The real service on the endpoints of this assembly's App.config, over a new test database,
+    /// with a token of the recovery user, who holds "TORBETOR Administrator".
+    /// </summary>
+    public sealed class ServiceFixture : IDisposable
+    {
+        private const string BaseAddress = "http://localhost:8739/";
+        private readonly Server _server;
+
+        public ServiceFixture()
+        {
+            TestDatabase.Reset();
+            _server = Server.CreateServer(new LogicService(new DataManager(new UnitOfWorkFactory())));
+            _server.Start();
+
+            Users(null, s => s.CreateRecoveryUser(new[] { "TORBETOR Administrator" }));
+            AdminToken = Auth(null, s => s.Authenticate("RecoveryUser", RecoveryPassword()));
+        }
+
+        public string AdminToken { get; private set; }
+
+        public static string RecoveryPassword()
+        {
+            var lines = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecoveryUser", "RecoveryUser.txt"));
+            return lines[1].Substring("Recovery password : ".Length);
+        }
+
+        public T Auth<T>(string token, Func<IAuthenticationService, T> call)
+        {
+            return Call("Authentication", token, call);
+        }
+
+        public T Users<T>(string token, Func<IUserManagementService, T> call)
+        {
+            return Call("UserManagement", token, call);
+        }
+
+        public void Users(string token, Action<IUserManagementService> call)
+        {
+            Call<IUserManagementService, object>("UserManagement", token, s => { call(s); return null; });
+        }
+
+        public T Profiles<T>(string token, Func<IProfileManagementService, T> call)
+        {
+            return Call("ProfileManagement", token, call);
+        }
+
+        /// <summary>
+        /// Calls the service as a client does, with the token in the "Token" header unless it is
+        /// null.
+        /// </summary>
+        private static T Call<TContract, T>(string address, string token, Func<TContract, T> call)
+        {
+            var factory = new ChannelFactory<TContract>(new BasicHttpBinding(), BaseAddress + address);
+            var channel = factory.CreateChannel();
+            try
+            {
+                using (new OperationContextScope((IContextChannel)channel))
+                {
+                    if (token != null)
+                    {
+                        OperationContext.Current.OutgoingMessageHeaders.Add(
+                            MessageHeader.CreateHeader(AuthenticationOperationContext.TokenHeaderName, ContractNamespace.Value, token));
+                    }
+                    return call(channel);
+                }
+            }
+            finally
+            {
+                ((ICommunicationObject)channel).Abort();
+                factory.Abort();
+            }
+        }
+
+        public void Dispose()
+        {
+            _server.Stop();
+            _server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture>
+    {
+    }
+}

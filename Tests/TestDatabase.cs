@@ -1,0 +1,32 @@
+using System.Configuration;
+using Npgsql;
+
+namespace Authentication.Tests
+{
+    /// <summary>
+    /// The test database of App.config, emptied once for the test run; the first
+    /// UnitOfWorkFactory creates its tables again.
+    /// </summary>
+    public static class TestDatabase
+    {
+        private static bool _reset;
+
+        public static void Reset()
+        {
+            lock (typeof(TestDatabase))
+            {
+                if (_reset)
+                {
+                    return;
+                }
+                using (var connection = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["Authentication"].ConnectionString))
+                using (var command = new NpgsqlCommand("DROP SCHEMA public CASCADE; CREATE SCHEMA public;", connection))
+                {
+                    connection.Open();
+                    command.ExecuteNonQuery();
+                }
+                _reset = true;
+            }
+        }
+    }
+}
