@@ -5,7 +5,6 @@ using System.ServiceModel.Channels;
 using Authentication.Common;
 using ProfileManagement.Common;
 using UserManagement.Common;
-using UserManagement.Data;
 using UserManagement.DataManagement.DataManagers;
 using UserManagement.Logic;
 using Xunit;
@@ -23,15 +22,19 @@ namespace Authentication.Tests
 
         public ServiceFixture()
         {
-            TestDatabase.Reset();
-            _server = Server.CreateServer(new LogicService(new DataManager(new UnitOfWorkFactory())));
+            _server = Server.CreateServer(new LogicService(new DataManager(TestDatabase.Factory())));
             _server.Start();
 
             Users(null, s => s.CreateRecoveryUser(new[] { "TORBETOR Administrator" }));
-            AdminToken = Auth(null, s => s.Authenticate("RecoveryUser", RecoveryPassword()));
         }
 
-        public string AdminToken { get; private set; }
+        /// <summary>
+        /// A new session of the recovery user.
+        /// </summary>
+        public string AdminToken
+        {
+            get { return Auth(null, s => s.Authenticate("RecoveryUser", RecoveryPassword())); }
+        }
 
         public static string RecoveryPassword()
         {
@@ -41,31 +44,31 @@ namespace Authentication.Tests
 
         public T Auth<T>(string token, Func<IAuthenticationService, T> call)
         {
-            return Call("Authentication", token, call);
+            return Call(BaseAddress + "Authentication", token, call);
         }
 
         public T Users<T>(string token, Func<IUserManagementService, T> call)
         {
-            return Call("UserManagement", token, call);
+            return Call(BaseAddress + "UserManagement", token, call);
         }
 
         public void Users(string token, Action<IUserManagementService> call)
         {
-            Call<IUserManagementService, object>("UserManagement", token, s => { call(s); return null; });
+            Call<IUserManagementService, object>(BaseAddress + "UserManagement", token, s => { call(s); return null; });
         }
 
         public T Profiles<T>(string token, Func<IProfileManagementService, T> call)
         {
-            return Call("ProfileManagement", token, call);
+            return Call(BaseAddress + "ProfileManagement", token, call);
         }
 
         /// <summary>
         /// Calls the service as a client does, with the token in the "Token" header unless it is
         /// null.
         /// </summary>
-        private static T Call<TContract, T>(string address, string token, Func<TContract, T> call)
+        public static T Call<TContract, T>(string address, string token, Func<TContract, T> call)
         {
-            var factory = new ChannelFactory<TContract>(new BasicHttpBinding(), BaseAddress + address);
+            var factory = new ChannelFactory<TContract>(new BasicHttpBinding(), address);
             var channel = factory.CreateChannel();
             try
             {

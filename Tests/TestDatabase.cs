@@ -1,5 +1,6 @@
 using System.Configuration;
 using Npgsql;
+using UserManagement.Data;
 
 namespace Authentication.Tests
 {
@@ -11,7 +12,13 @@ namespace Authentication.Tests
     {
         private static bool _reset;
 
-        public static void Reset()
+        public static UnitOfWorkFactory Factory()
+        {
+            Reset();
+            return new UnitOfWorkFactory();
+        }
+
+        private static void Reset()
         {
             lock (typeof(TestDatabase))
             {

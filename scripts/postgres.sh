@@ -3,7 +3,7 @@
 # databases exist: "authentication" for the service and "authentication_tests" for the tests.
 set -euo pipefail
 version=$(ls /etc/postgresql | sort -n | tail -n 1)
-pg_ctlcluster "$version" main start 2>/dev/null || true
+pg_ctlcluster "$version" main start >/dev/null 2>&1 || true
 for _ in $(seq 30); do pg_isready -q -h localhost && break; sleep 1; done
 as_postgres() { (cd / && su postgres -c "$1"); }
 as_postgres "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = 'authentication'\"" | grep -q 1 \

@@ -28,7 +28,8 @@ namespace UserManagement.Data
             {
                 throw new ConfigurationErrorsException("The connection string '" + ConnectionStringName + "' is missing.");
             }
-            _connectionString = setting.ConnectionString;
+            // The data managers commit their own transactions and never join an ambient one.
+            _connectionString = new NpgsqlConnectionStringBuilder(setting.ConnectionString) { Enlist = false }.ConnectionString;
 
             lock (PreparedDatabases)
             {
