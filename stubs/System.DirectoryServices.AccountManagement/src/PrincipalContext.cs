@@ -10,21 +10,20 @@ namespace System.DirectoryServices.AccountManagement
 {
     public class PrincipalContext
     {
-        public const string DirectoryFileSettingName = "DirectoryFile";
+        private const string DirectoryFileSettingName = "DirectoryFile";
+        private readonly string _name;
 
         public PrincipalContext(ContextType contextType, string name)
         {
             ContextType = contextType;
-            Name = name;
+            _name = name;
         }
 
         public ContextType ContextType { get; private set; }
 
-        public string Name { get; private set; }
-
         public string ConnectedServer
         {
-            get { return Name; }
+            get { return _name; }
         }
 
         public bool ValidateCredentials(string userName, string password)
@@ -36,7 +35,7 @@ namespace System.DirectoryServices.AccountManagement
 
         internal IEnumerable<GroupPrincipal> Groups()
         {
-            var domain = string.IsNullOrEmpty(Name) ? string.Empty : string.Concat(Name.Split('.').Select(part => ",DC=" + part));
+            var domain = string.IsNullOrEmpty(_name) ? string.Empty : string.Concat(_name.Split('.').Select(part => ",DC=" + part));
             return Load().Elements("group").Select(g => (string)g.Attribute("name")).Select(name =>
                 new GroupPrincipal(this) { Name = name, DistinguishedName = "CN=" + name + domain });
         }
