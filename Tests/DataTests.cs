@@ -12,19 +12,14 @@ namespace Authentication.Tests
     {
         private readonly DataManager _data = new DataManager(TestDatabase.Factory());
 
-        private static string NewName(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
-        }
-
         [Fact]
         public void UsersAreSavedAndReloadedWithRolesGroupsAndHashedPasswords()
         {
-            var role = _data.RoleDataManager.Create(NewName("role"));
+            var role = _data.RoleDataManager.Create(TestDatabase.NewName("role"));
             _data.RoleDataManager.Save(role);
-            var group = new Group { GroupName = NewName("group") };
+            var group = new Group { GroupName = TestDatabase.NewName("group") };
             _data.GroupDataManager.Save(group);
-            var name = NewName("User");
+            var name = TestDatabase.NewName("User");
             var user = _data.UserDataManager.Create(name, "secret");
             user.Membership.Email = name + "@Example.com";
             user.Roles.Add(role);
@@ -47,11 +42,11 @@ namespace Authentication.Tests
         [Fact]
         public void TakenNamesAndEmailsAreRefused()
         {
-            var name = NewName("taken");
+            var name = TestDatabase.NewName("taken");
             var user = _data.UserDataManager.Create(name, "secret");
             user.Membership.Email = name + "@example.com";
             _data.UserDataManager.Save(user);
-            var other = _data.UserDataManager.Create(NewName("other"), "secret");
+            var other = _data.UserDataManager.Create(TestDatabase.NewName("other"), "secret");
             _data.UserDataManager.Save(other);
 
             var error = Assert.Throws<CreateException>(() => _data.UserDataManager.Save(_data.UserDataManager.Create(name.ToUpperInvariant(), "secret")));
@@ -63,9 +58,9 @@ namespace Authentication.Tests
         [Fact]
         public void GroupsThatUsersHoldCannotBeDeleted()
         {
-            var group = new Group { GroupName = NewName("held") };
+            var group = new Group { GroupName = TestDatabase.NewName("held") };
             _data.GroupDataManager.Save(group);
-            var user = _data.UserDataManager.Create(NewName("holder"), "secret");
+            var user = _data.UserDataManager.Create(TestDatabase.NewName("holder"), "secret");
             user.Groups.Add(group);
             _data.UserDataManager.Save(user);
 
@@ -75,7 +70,7 @@ namespace Authentication.Tests
         [Fact]
         public void ProfilesOfDirectoryAccountsAreKeptUnderTheLoweredName()
         {
-            var name = NewName("Directory");
+            var name = TestDatabase.NewName("Directory");
             ProfileManagement.Data.ActiveDirectory.ProfileFactory.GetUserProfile(name)["key"] = "value";
 
             Assert.Equal("value", ProfileManagement.Data.ActiveDirectory.ProfileFactory.GetUserProfile(name.ToUpperInvariant())["key"]);

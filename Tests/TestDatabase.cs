@@ -12,6 +12,14 @@ namespace Authentication.Tests
     {
         private static bool _reset;
 
+        /// <summary>
+        /// A name that no other test uses.
+        /// </summary>
+        public static string NewName(string prefix)
+        {
+            return prefix + System.Guid.NewGuid().ToString("N").Substring(0, 12);
+        }
+
         public static UnitOfWorkFactory Factory()
         {
             Reset();

@@ -19,17 +19,12 @@ namespace Authentication.Tests
             _admin = service.AdminToken;
         }
 
-        private static string NewName(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
-        }
-
         [Fact]
         public void UsersAreCreatedReadUpdatedAndDeleted()
         {
-            var name = NewName("user");
-            var role = NewName("role");
-            var group = NewName("group");
+            var name = TestDatabase.NewName("user");
+            var role = TestDatabase.NewName("role");
+            var group = TestDatabase.NewName("group");
             _service.Users(_admin, s => s.CreateRole(role));
             _service.Users(_admin, s => s.CreateGroup(group));
             _service.Users(_admin, s => s.CreateUser(new User { Username = name, Email = name + "@example.com", Roles = new[] { role } }, "secret"));
@@ -51,22 +46,22 @@ namespace Authentication.Tests
         [Fact]
         public void TakenNamesAndEmailsAndUnknownRolesAreRefused()
         {
-            var name = NewName("taken");
+            var name = TestDatabase.NewName("taken");
             _service.Users(_admin, s => s.CreateUser(new User { Username = name, Email = name + "@example.com" }, "secret"));
 
             var nameFault = Assert.Throws<FaultException<ObjectAlreadyExistsFault>>(() => _service.Users(_admin, s => s.CreateUser(new User { Username = name.ToUpperInvariant() }, "secret")));
             Assert.Equal("User", nameFault.Detail.ObjectName);
-            var emailFault = Assert.Throws<FaultException<ObjectAlreadyExistsFault>>(() => _service.Users(_admin, s => s.CreateUser(new User { Username = NewName("other"), Email = name + "@EXAMPLE.com" }, "secret")));
+            var emailFault = Assert.Throws<FaultException<ObjectAlreadyExistsFault>>(() => _service.Users(_admin, s => s.CreateUser(new User { Username = TestDatabase.NewName("other"), Email = name + "@EXAMPLE.com" }, "secret")));
             Assert.Equal("Email", emailFault.Detail.ObjectName);
-            Assert.Throws<FaultException<UnknownRoleFault>>(() => _service.Users(_admin, s => s.CreateUser(new User { Username = NewName("other"), Roles = new[] { "No such role" } }, "secret")));
+            Assert.Throws<FaultException<UnknownRoleFault>>(() => _service.Users(_admin, s => s.CreateUser(new User { Username = TestDatabase.NewName("other"), Roles = new[] { "No such role" } }, "secret")));
             Assert.Throws<FaultException<UnknownGroupFault>>(() => _service.Users(_admin, s => s.UpdateUser(new User { Username = name, Groups = new[] { "No such group" } })));
-            Assert.Throws<FaultException<UnknownUserFault>>(() => _service.Users(_admin, s => s.UpdateUser(new User { Username = NewName("nobody") })));
+            Assert.Throws<FaultException<UnknownUserFault>>(() => _service.Users(_admin, s => s.UpdateUser(new User { Username = TestDatabase.NewName("nobody") })));
         }
 
         [Fact]
         public void FormAuthentifiedUsersGetTheFormOnlyRole()
         {
-            var name = NewName("form");
+            var name = TestDatabase.NewName("form");
             _service.Users(_admin, s => s.CreateFormAuthentifiedUser(new User { Username = name, Roles = new string[0] }, "secret"));
 
             Assert.Equal(new[] { "FormOnlyAuthentication" }, _service.Users(_admin, s => s.GetUserByUsername(name)).Roles);
@@ -75,7 +70,7 @@ namespace Authentication.Tests
         [Fact]
         public void ChangePasswordEndsTheOtherSessionsOfTheUser()
         {
-            var name = NewName("pass");
+            var name = TestDatabase.NewName("pass");
             _service.Users(_admin, s => s.CreateUser(new User { Username = name, Roles = new[] { "TORBETOR Administrator" } }, "old"));
             var first = _service.Auth(null, s => s.Authenticate(name, "old"));
             var second = _service.Auth(null, s => s.Authenticate(name, "old"));
@@ -86,14 +81,14 @@ namespace Authentication.Tests
             Assert.Throws<FaultException<SessionExpiredFault>>(() => _service.Auth(second, s => s.GetRemainingSessionTime()));
             Assert.Throws<FaultException<ValidateUserFault>>(() => _service.Auth(null, s => s.Authenticate(name, "old")));
             _service.Auth(null, s => s.Authenticate(name, "new"));
-            Assert.Throws<FaultException<UnknownUserFault>>(() => _service.Users(_admin, s => s.ChangePassword(NewName("nobody"), "new")));
+            Assert.Throws<FaultException<UnknownUserFault>>(() => _service.Users(_admin, s => s.ChangePassword(TestDatabase.NewName("nobody"), "new")));
         }
 
         [Fact]
         public void RolesAreCreatedRenamedAndDeleted()
         {
-            var role = NewName("role");
-            var renamed = NewName("renamed");
+            var role = TestDatabase.NewName("role");
+            var renamed = TestDatabase.NewName("renamed");
             _service.Users(_admin, s => s.CreateRole(role));
             Assert.Throws<FaultException<ObjectAlreadyExistsFault>>(() => _service.Users(_admin, s => s.CreateRole(role)));
 
@@ -109,20 +104,20 @@ namespace Authentication.Tests
         [Fact]
         public void BuiltInRolesAndRolesInUseCannotBeDeleted()
         {
-            var role = NewName("used");
+            var role = TestDatabase.NewName("used");
             _service.Users(_admin, s => s.CreateRole(role));
-            _service.Users(_admin, s => s.CreateUser(new User { Username = NewName("holder"), Roles = new[] { role } }, "secret"));
+            _service.Users(_admin, s => s.CreateUser(new User { Username = TestDatabase.NewName("holder"), Roles = new[] { role } }, "secret"));
 
             Assert.Throws<FaultException<CannotDeleteObjectFault>>(() => _service.Users(_admin, s => s.DeleteRole(role)));
             Assert.Throws<FaultException<CannotDeleteObjectFault>>(() => _service.Users(_admin, s => s.DeleteRole("FormOnlyAuthentication")));
-            Assert.Throws<FaultException<CannotDeleteObjectFault>>(() => _service.Users(_admin, s => s.RenameRole("TORBETOR Administrator", NewName("x"))));
+            Assert.Throws<FaultException<CannotDeleteObjectFault>>(() => _service.Users(_admin, s => s.RenameRole("TORBETOR Administrator", TestDatabase.NewName("x"))));
         }
 
         [Fact]
         public void GroupsAreCreatedAssociatedRenamedAndDeleted()
         {
-            var group = NewName("group");
-            var renamed = NewName("renamed");
+            var group = TestDatabase.NewName("group");
+            var renamed = TestDatabase.NewName("renamed");
             _service.Users(_admin, s => s.CreateGroup(group));
             Assert.Throws<FaultException<ObjectAlreadyExistsFault>>(() => _service.Users(_admin, s => s.CreateGroup(group)));
 
