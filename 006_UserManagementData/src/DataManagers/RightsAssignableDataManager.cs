@@ -40,7 +40,7 @@ namespace UserManagement.DataManagement.DataManagers
             {
                 try
                 {
-                    entity.Id = (int)UnitOfWorkFactory.Read(
+                    entity.Id = UnitOfWorkFactory.Read(
                         "INSERT INTO " + Kind + "s (" + Kind + "_name) VALUES (@p0) RETURNING " + Kind + "_id", r => r.GetInt32(0), entity.Name).Single();
                 }
                 catch (PostgresException e) when (e.SqlState == PostgresErrorCodes.UniqueViolation)
