@@ -72,6 +72,8 @@ namespace Authentication.Tests
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObjectType(_role, "Kept" + type, new[] { new RightDetail { Operation = EOperation.Read } }));
 
             _service.Users(_admin, s => s.DeleteAllRightsForObject(type, "1"));
+            var fault = Assert.Throws<FaultException>(() => _service.Users(_admin, s => s.DeleteAllRightsForObject(type, null)));
+            Assert.DoesNotContain("objectId", fault.Message);
             Assert.Throws<FaultException<UnknownRightFault>>(() => _service.Users(_admin, s => s.DeleteRoleRight(_role, type, "1")));
             _service.Users(_admin, s => s.DeleteRoleRight(_role, type, "2"));
 

@@ -36,8 +36,10 @@ namespace Authentication
             // Create a nonce using RNGCryptoServiceProvider class a more secure version of Random class.
             try
             {
-                RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
-                rng.GetBytes(nonce);
+                using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+                {
+                    rng.GetBytes(nonce);
+                }
             }
             catch (System.Exception ex)
             {

@@ -19,7 +19,7 @@ namespace Authentication
     using UserManagement.Logic;
 
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, IncludeExceptionDetailInFaults = true)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, IncludeExceptionDetailInFaults = false)]
     public class AuthenticationService : IAuthenticationService, IUserManagementService, IProfileManagementService
     {
         private LogicService _service;

@@ -134,6 +134,10 @@ namespace Authentication
                         && e.InnerException.InnerException is ProjectBase.Data.EntityFramework.DataException)
                     {
                         LoggerHelper.Logger.LogError(e.InnerException.InnerException);
+                        // The failed attempt's container is released before the next attempt builds
+                        // a new one.
+                        _container.Dispose();
+                        _container = null;
                     }
                     else
                     {
