@@ -57,11 +57,11 @@ namespace UserManagement.DataManagement.ActiveDirectory.Cache
         {
             lock (_cacheLock)
             {
-                // Clear runs on the shared list before the reference is dropped, so a caller still
-                // holding a list it got earlier will see it empty.
-                if (_cachedGroups != null) _cachedGroups.Clear(); _cachedGroups = null;
-                if (_cachedRoles != null) _cachedRoles.Clear(); _cachedRoles = null;
-                if (_cachedUsers != null) _cachedUsers.Clear(); _cachedUsers = null;
+                // Only the references are dropped, so a caller still holding a list it got earlier
+                // keeps reading it unchanged.
+                _cachedGroups = null;
+                _cachedRoles = null;
+                _cachedUsers = null;
 
                 IsCacheLoaded = false; 
             }

@@ -53,11 +53,12 @@ namespace UserManagement.DataManagement.ActiveDirectory.DataManagers
         }
 
         /// <summary>
-        /// Unlike Save and Delete, this does not unload the directory cache.
+        /// Like Save and Delete, this unloads the directory cache.
         /// </summary>
         public void Rename(Group group, string newGroupName)
         {
             _factory.GroupDataManager.Rename(group, newGroupName);
+            _adCache.UnLoad();
         }
         private void FilterUsersInDb(Group group)
         {

@@ -127,9 +127,12 @@ namespace UserManagement.DataManagement.ActiveDirectory.DataManagers
                 throw new FaultException<ValidateUserFault>(
                     new ValidateUserFault(String.Format("Authentication of user : {0} failed (format: domainname\\username) ", userName)));
 
-            // A new context is made for each call, bound to the domain taken from the name.
-            var principalContext = new PrincipalContext(ContextType.Domain, domain);
-            return principalContext.ValidateCredentials(username, password);
+            // A new context is made for each call, bound to the domain taken from the name, and is
+            // released when the check is done.
+            using (var principalContext = new PrincipalContext(ContextType.Domain, domain))
+            {
+                return principalContext.ValidateCredentials(username, password);
+            }
         }
         public void Delete(User user)
         {

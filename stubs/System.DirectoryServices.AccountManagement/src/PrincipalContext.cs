@@ -8,7 +8,7 @@ using System.Xml.Linq;
 
 namespace System.DirectoryServices.AccountManagement
 {
-    public class PrincipalContext
+    public class PrincipalContext : IDisposable
     {
         private const string DirectoryFileSettingName = "DirectoryFile";
         private readonly string _name;
@@ -31,6 +31,13 @@ namespace System.DirectoryServices.AccountManagement
             return Load().Elements("user").Any(u =>
                 string.Equals((string)u.Attribute("name"), userName, StringComparison.OrdinalIgnoreCase)
                 && (string)u.Attribute("password") == password);
+        }
+
+        /// <summary>
+        /// The directory file is read afresh on each call, so nothing is held open.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         internal IEnumerable<GroupPrincipal> Groups()
