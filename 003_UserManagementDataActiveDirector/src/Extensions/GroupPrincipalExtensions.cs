@@ -18,16 +18,18 @@ namespace UserManagement.Data.ActiveDirectory.Extensions
 
         /// <summary>
         /// Recursive expansion: nested groups are followed by their cn, so a user reachable through
-        /// several paths appears more than once, and a group cycle recurses without end.
+        /// several paths appears more than once. A group that is already being expanded further up
+        /// (enclosingGroups) closes a cycle and is not followed again.
         /// </summary>
-        public static List<LightUserPrincipal> GetAllMembers(PrincipalContext context, string groupName)
+        public static List<LightUserPrincipal> GetAllMembers(PrincipalContext context, string groupName, HashSet<string> enclosingGroups = null)
         {
             var list = new List<LightUserPrincipal>();
-            var gp = GroupPrincipal.FindByIdentity(context, IdentityType.Name, groupName);
+            enclosingGroups = enclosingGroups ?? new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            using var gp = GroupPrincipal.FindByIdentity(context, IdentityType.Name, groupName);
             // An unknown group name yields an empty list rather than an error.
-            if (gp != null)
+            if (gp != null && enclosingGroups.Add(groupName))
             {
-                var foundGroup = new DirectoryEntry("LDAP://" + context.ConnectedServer + "/" + gp.DistinguishedName);
+                using var foundGroup = new DirectoryEntry("LDAP://" + context.ConnectedServer + "/" + gp.DistinguishedName);
                 // Members is invoked on the underlying ADSI object, which returns every direct
                 // member of the group, users and groups alike.
                 var members = foundGroup.Invoke("Members", null);
@@ -42,7 +44,7 @@ namespace UserManagement.Data.ActiveDirectory.Extensions
                     // drop the rest of the group.
                     try
                     {
-                        var d = new DirectoryEntry(res);
+                        using var d = new DirectoryEntry(res);
                         // Only user and group members are kept; other schema classes are ignored.
                         switch (d.SchemaClassName)
                         {
@@ -65,7 +67,7 @@ namespace UserManagement.Data.ActiveDirectory.Extensions
                             case "group":
                                 // The nested group is looked up by cn, not by its distinguished
                                 // name.
-                                list.AddRange(GetAllMembers(context, d.Properties["cn"].Value.ToString()));
+                                list.AddRange(GetAllMembers(context, d.Properties["cn"].Value.ToString(), enclosingGroups));
                                 break;
                         }
                     }
@@ -74,6 +76,7 @@ namespace UserManagement.Data.ActiveDirectory.Extensions
                         ((Logger)LoggerHelper.Logger).LogInfo(ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine + res);
                     }
                 }
+                enclosingGroups.Remove(groupName);
             }
             return list;
         }

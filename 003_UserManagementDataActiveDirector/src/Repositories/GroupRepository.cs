@@ -23,9 +23,10 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
         {
             ((Logger)LoggerHelper.Logger).LogInfo("Loading all groups...");
 
-            var groupPrincipal = new GroupPrincipal(_principalContext) { Name = "*" };
-            var principalSearcher = new PrincipalSearcher(groupPrincipal);
-            var groups = principalSearcher.FindAll().OfType<GroupPrincipal>().ToList();
+            using var groupPrincipal = new GroupPrincipal(_principalContext) { Name = "*" };
+            using var principalSearcher = new PrincipalSearcher(groupPrincipal);
+            using var searchResult = principalSearcher.FindAll();
+            var groups = searchResult.OfType<GroupPrincipal>().ToList();
 
             return groups;
         }

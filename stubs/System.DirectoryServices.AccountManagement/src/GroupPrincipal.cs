@@ -1,12 +1,13 @@
 // Stand-in for the Windows-only System.DirectoryServices.AccountManagement assembly, which Mono
 // lacks: only the members this project calls.
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace System.DirectoryServices.AccountManagement
 {
-    public abstract class Principal
+    public abstract class Principal : IDisposable
     {
         protected Principal(PrincipalContext context)
         {
@@ -18,6 +19,13 @@ namespace System.DirectoryServices.AccountManagement
         public string Name { get; set; }
 
         public string DistinguishedName { get; internal set; }
+
+        /// <summary>
+        /// A principal of the directory file holds nothing open.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class GroupPrincipal : Principal
@@ -33,7 +41,7 @@ namespace System.DirectoryServices.AccountManagement
         }
     }
 
-    public class PrincipalSearcher
+    public class PrincipalSearcher : IDisposable
     {
         private readonly Principal _queryFilter;
 
@@ -45,10 +53,44 @@ namespace System.DirectoryServices.AccountManagement
         /// <summary>
         /// The groups whose name matches the filter's, where '*' stands for any run of characters.
         /// </summary>
-        public IEnumerable<Principal> FindAll()
+        public PrincipalSearchResult<Principal> FindAll()
         {
             var pattern = "^" + Regex.Escape(_queryFilter.Name ?? "*").Replace("\\*", ".*") + "$";
-            return _queryFilter.Context.Groups().Where(g => Regex.IsMatch(g.Name, pattern, RegexOptions.IgnoreCase)).ToList();
+            return new PrincipalSearchResult<Principal>(_queryFilter.Context.Groups().Where(g => Regex.IsMatch(g.Name, pattern, RegexOptions.IgnoreCase)));
+        }
+
+        /// <summary>
+        /// The search reads the directory file at once, so nothing stays open.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The principals that one search found, read in full when the search runs.
+    /// </summary>
+    public class PrincipalSearchResult<T> : IEnumerable<T>, IDisposable
+    {
+        private readonly List<T> _found;
+
+        internal PrincipalSearchResult(IEnumerable<T> found)
+        {
+            _found = found.ToList();
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return _found.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
