@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.DirectoryServices.AccountManagement;
 using UserManagement.DataManagement.DataManagers;
@@ -18,10 +17,10 @@ namespace Authentication.Tests
         {
             var factory = TestDatabase.Factory();
             var database = new LogicService(new DataManager(factory));
-            var formUser = database.CreateUser("form" + Guid.NewGuid().ToString("N"), "secret");
+            var formUser = database.CreateUser(TestDatabase.NewName("form"), "secret");
             formUser.Roles.Add(database.GetRole("FormOnlyAuthentication"));
             formUser.Save();
-            var plainUser = database.CreateUser("plain" + Guid.NewGuid().ToString("N"), "secret");
+            var plainUser = database.CreateUser(TestDatabase.NewName("plain"), "secret");
             plainUser.Save();
 
             var directory = new LogicService(new ActiveDirectoryDataManager(factory, new PrincipalContext(ContextType.Domain, "example.local")));

@@ -12,19 +12,19 @@ namespace Authentication.Tests
     public class LogicTests
     {
         private readonly LogicService _service = new LogicService(new DataManager(TestDatabase.Factory()));
-        private readonly string _type = "Type" + Guid.NewGuid().ToString("N");
+        private readonly string _type = TestDatabase.NewName("Type");
         private readonly UserLogic _user;
         private readonly string _groupMate;
         private readonly string _stranger;
 
         public LogicTests()
         {
-            var role = _service.CreateRole("role" + Guid.NewGuid().ToString("N"));
+            var role = _service.CreateRole(TestDatabase.NewName("role"));
             role.Save();
             AddRight(role, null, new RightDetailLogic(EOperation.Read, null, null), new RightDetailLogic(EOperation.Custom, EObjectScope.All, "Publish"));
             AddRight(role, "1", new RightDetailLogic(EOperation.Delete, null, null));
             AddRight(role, null, new RightDetailLogic(EOperation.Update, EObjectScope.Own, null), new RightDetailLogic(EOperation.Create, EObjectScope.Group, null));
-            var group = _service.CreateGroup("group" + Guid.NewGuid().ToString("N"));
+            var group = _service.CreateGroup(TestDatabase.NewName("group"));
             group.Save();
             group = _service.GetGroup(group.GroupName);
 
@@ -42,7 +42,7 @@ namespace Authentication.Tests
 
         private string NewUser(Action<UserLogic> setUp)
         {
-            var user = _service.CreateUser("user" + Guid.NewGuid().ToString("N"), "secret");
+            var user = _service.CreateUser(TestDatabase.NewName("user"), "secret");
             setUp(user);
             user.Save();
             return user.UserName;

@@ -32,7 +32,7 @@ namespace Authentication.Tests
         [Fact]
         public void UsersLogInByNameOrEmailAndLogOut()
         {
-            var name = "login" + Guid.NewGuid().ToString("N");
+            var name = TestDatabase.NewName("login");
             _service.Users(_service.AdminToken, s => s.CreateUser(new User { Username = name, Email = name + "@example.com" }, "secret"));
 
             var token = _service.Auth(null, s => s.Authenticate(name.ToUpperInvariant(), "secret"));

@@ -1,4 +1,3 @@
-using System;
 using System.ServiceModel;
 using ProfileManagement.Common;
 using UserManagement.Common;
@@ -19,7 +18,7 @@ namespace Authentication.Tests
         [Fact]
         public void ProfileValuesAreSavedReadAndDeleted()
         {
-            var name = "profile" + Guid.NewGuid().ToString("N");
+            var name = TestDatabase.NewName("profile");
             _service.Users(_service.AdminToken, s => s.CreateUser(new User { Username = name }, "secret"));
             var token = _service.Auth(null, s => s.Authenticate(name, "secret"));
 

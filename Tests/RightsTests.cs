@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.ServiceModel;
 using UserManagement.Common;
@@ -11,7 +10,7 @@ namespace Authentication.Tests
     {
         private readonly ServiceFixture _service;
         private readonly string _admin;
-        private readonly string _role = "rights" + Guid.NewGuid().ToString("N");
+        private readonly string _role = TestDatabase.NewName("rights");
 
         public RightsTests(ServiceFixture service)
         {
@@ -23,7 +22,7 @@ namespace Authentication.Tests
         [Fact]
         public void RoleRightsAreAddedReplacedAndDeleted()
         {
-            var type = "Type" + Guid.NewGuid().ToString("N");
+            var type = TestDatabase.NewName("Type");
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObjectType(_role, type, new[] { new RightDetail { Operation = EOperation.Read, ObjectScope = EObjectScope.Own } }));
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObjectType(_role, type, new[] { new RightDetail { Operation = EOperation.Update } }));
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObject(_role, type, "1", new[] { EOperation.Delete }));
@@ -44,8 +43,8 @@ namespace Authentication.Tests
         [Fact]
         public void CanIAnswersFromTheRightsOfTheCallersRoles()
         {
-            var type = "Type" + Guid.NewGuid().ToString("N");
-            var name = "cani" + Guid.NewGuid().ToString("N");
+            var type = TestDatabase.NewName("Type");
+            var name = TestDatabase.NewName("cani");
             _service.Users(_admin, s => s.CreateUser(new User { Username = name, Roles = new[] { _role } }, "secret"));
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObjectType(_role, type, new[] { new RightDetail { Operation = EOperation.Read } }));
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObjectComplex(_role, type, "7", new[] { new ComplexOperation { Operation = EOperation.Custom, OperationString = "Publish" } }));
@@ -65,7 +64,7 @@ namespace Authentication.Tests
         [Fact]
         public void RightsOfAnObjectOrAnObjectTypeAreDeletedForAllRoles()
         {
-            var type = "Type" + Guid.NewGuid().ToString("N");
+            var type = TestDatabase.NewName("Type");
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObject(_role, type, "1", new[] { EOperation.Read }));
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObject(_role, type, "2", new[] { EOperation.Read }));
             _service.Users(_admin, s => s.AddOrUpdateRoleRightOnObjectType(_role, type, new[] { new RightDetail { Operation = EOperation.Read } }));

@@ -23,7 +23,7 @@ namespace Authentication.Tests
         [Fact]
         public void SessionsExpireUnlessAValidatedCallResetsThem()
         {
-            var name = "session" + Guid.NewGuid().ToString("N");
+            var name = TestDatabase.NewName("session");
             _service.Users(_service.AdminToken, s => s.CreateUser(new User { Username = name }, "secret"));
             var used = _service.Auth(null, s => s.Authenticate(name, "secret"));
             var polled = _service.Auth(null, s => s.Authenticate(name, "secret"));
@@ -41,8 +41,8 @@ namespace Authentication.Tests
         [Fact]
         public void UpdateUserChangesTheRolesAndGroupsOfLiveSessions()
         {
-            var name = "live" + Guid.NewGuid().ToString("N");
-            var group = "livegroup" + Guid.NewGuid().ToString("N");
+            var name = TestDatabase.NewName("live");
+            var group = TestDatabase.NewName("livegroup");
             _service.Users(_service.AdminToken, s => s.CreateGroup(group));
             _service.Users(_service.AdminToken, s => s.CreateUser(new User { Username = name }, "secret"));
             var token = _service.Auth(null, s => s.Authenticate(name, "secret"));
