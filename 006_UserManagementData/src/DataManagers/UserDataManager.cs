@@ -52,7 +52,7 @@ namespace UserManagement.DataManagement.DataManagers
             user.UserName = userName;
             user.LoweredUserName = userName.ToLowerInvariant();
             user.LastActivityDate = DateTime.Now;
-            user.Membership.PasswordSalt = Convert.ToBase64String(RandomBytes(16));
+            user.Membership.PasswordSalt = RandomText(16);
             user.Membership.PasswordHash = Hash(password, user.Membership.PasswordSalt);
             return user;
         }
@@ -132,7 +132,7 @@ namespace UserManagement.DataManagement.DataManagers
 
         public void ChangePassword(string userName, string password)
         {
-            var salt = Convert.ToBase64String(RandomBytes(16));
+            var salt = RandomText(16);
             _unitOfWorkFactory.Execute(
                 "UPDATE users SET password_hash = @p1, password_salt = @p2 WHERE lowered_user_name = @p0",
                 userName.ToLowerInvariant(), Hash(password, salt), salt);
@@ -143,7 +143,7 @@ namespace UserManagement.DataManagement.DataManagers
         /// </summary>
         public string ResetPassword(string userName)
         {
-            var password = Convert.ToBase64String(RandomBytes(12));
+            var password = RandomText(12);
             ChangePassword(userName, password);
             return password;
         }
@@ -168,14 +168,14 @@ namespace UserManagement.DataManagement.DataManagers
             }
         }
 
-        private static byte[] RandomBytes(int count)
+        private static string RandomText(int count)
         {
             var bytes = new byte[count];
             using (var random = RandomNumberGenerator.Create())
             {
                 random.GetBytes(bytes);
             }
-            return bytes;
+            return Convert.ToBase64String(bytes);
         }
     }
 }
