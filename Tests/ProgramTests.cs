@@ -43,9 +43,7 @@ namespace Authentication.Tests
                 {
                     Assert.Equal(EAuthenticationMode.ActiveDirectory, ServiceFixture.Call<IAuthenticationService, EAuthenticationMode>(Address + "Authentication", null, s => s.GetAuthenticationMode()));
                     ServiceFixture.Call<IUserManagementService, object>(Address + "UserManagement", null, s => { s.CreateRecoveryUser(new[] { "TORBETOR Administrator" }); return null; });
-                    var lines = File.ReadAllLines(Path.Combine(directory, "RecoveryUser", "RecoveryUser.txt"));
-                    var password = lines[1].Substring("Recovery password : ".Length);
-                    var token = ServiceFixture.Call<IAuthenticationService, string>(Address + "Authentication", null, s => s.Authenticate("RecoveryUser", password));
+                    var token = ServiceFixture.Call<IAuthenticationService, string>(Address + "Authentication", null, s => s.Authenticate("RecoveryUser", ServiceFixture.RecoveryPassword(directory)));
                     Assert.Contains("TORBETOR Administrator", ServiceFixture.Call<IUserManagementService, string[]>(Address + "UserManagement", token, s => s.GetAllRoles()));
                 });
             }

@@ -33,12 +33,15 @@ namespace Authentication.Tests
         /// </summary>
         public string AdminToken
         {
-            get { return Auth(null, s => s.Authenticate("RecoveryUser", RecoveryPassword())); }
+            get { return Auth(null, s => s.Authenticate("RecoveryUser", RecoveryPassword(AppDomain.CurrentDomain.BaseDirectory))); }
         }
 
-        public static string RecoveryPassword()
+        /// <summary>
+        /// The password of the recovery file that the service in the directory wrote.
+        /// </summary>
+        public static string RecoveryPassword(string directory)
         {
-            var lines = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecoveryUser", "RecoveryUser.txt"));
+            var lines = File.ReadAllLines(Path.Combine(directory, "RecoveryUser", "RecoveryUser.txt"));
             return lines[1].Substring("Recovery password : ".Length);
         }
 
