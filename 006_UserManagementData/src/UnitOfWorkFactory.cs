@@ -91,14 +91,6 @@ namespace UserManagement.Data
             }
         }
 
-        public static object Scalar(this NpgsqlConnection connection, string sql, params object[] values)
-        {
-            using (var command = Command(connection, sql, values))
-            {
-                return command.ExecuteScalar();
-            }
-        }
-
         public static List<T> Read<T>(this NpgsqlConnection connection, string sql, Func<IDataRecord, T> map, params object[] values)
         {
             var list = new List<T>();

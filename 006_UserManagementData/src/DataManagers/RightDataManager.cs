@@ -40,12 +40,13 @@ namespace UserManagement.DataManagement.DataManagers
             {
                 if (right.RightId == 0)
                 {
-                    right.RightId = (int)connection.Scalar(
+                    right.RightId = connection.Read(
                         "INSERT INTO rights (role_id, group_id, object_type, object_id) VALUES (@p0, @p1, @p2, @p3) RETURNING right_id",
+                        r => r.GetInt32(0),
                         right.Owner is Role ? (object)right.Owner.Id : null,
                         right.Owner is Group ? (object)right.Owner.Id : null,
                         right.ObjectType,
-                        right.ObjectId);
+                        right.ObjectId).Single();
                 }
                 else
                 {
