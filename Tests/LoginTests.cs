@@ -24,7 +24,7 @@ namespace Authentication.Tests
 
             var text = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecoveryUser", "RecoveryUser.txt"));
             Assert.StartsWith("Recovery user : RecoveryUser", text);
-            var token = _service.Auth(null, s => s.Authenticate("RecoveryUser", ServiceFixture.RecoveryPassword(AppDomain.CurrentDomain.BaseDirectory)));
+            var token = _service.AdminToken;
             Assert.Equal(new[] { "TORBETOR Administrator" }, _service.Auth(token, s => s.GetUserByToken(token)).Roles);
             Assert.Throws<FaultException<UnknownRoleFault>>(() => _service.Users(null, s => s.CreateRecoveryUser(new[] { "No such role" })));
         }
