@@ -3,6 +3,6 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/postgres.sh
-dotnet build 002_Authentication/Authentication.csproj -nologo -v q
-cd 002_Authentication/bin/Debug/net48
+dotnet build Authentication/Authentication.csproj -nologo -v q
+cd Authentication/bin/Debug/net48
 exec mono Authentication.exe /console
