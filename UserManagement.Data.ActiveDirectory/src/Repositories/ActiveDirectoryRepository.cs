@@ -7,7 +7,6 @@ using Authentication.Data.DomainObjects;
 using System.DirectoryServices.AccountManagement;
 using Authentication.Utils;
 using ProjectBase.Collections;
-using ProjectBase.Tools.Logging;
 using UserManagement.Data.ActiveDirectory.Extensions;
 using UserManagement.Data.ActiveDirectory.Model;
 
@@ -32,7 +31,7 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
         public void GetAll(IEnumerable<Role> dbRoles, IEnumerable<Group> dbGroups, 
             out List<User> users, out List<Role> roles, out List<Group> groups)
         {
-            ((Logger)LoggerHelper.Logger).LogInfo("Loading Active Directory Users...");
+            LoggerHelper.Logger.LogInfo("Loading Active Directory Users...");
 
             users = new List<User>();
             roles = new List<Role>();
@@ -49,7 +48,7 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
             var queryGroups = GetDBGroupsMatchingADGroups(dbGroups, adGroups);
             AddGroupsToMembers(users, groups, queryGroups);
 
-            ((Logger)LoggerHelper.Logger).LogInfo("Active Directory Users Loaded!");
+            LoggerHelper.Logger.LogInfo("Active Directory Users Loaded!");
         }
 
         /// <summary>
@@ -58,11 +57,10 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
         /// </summary>
         private IEnumerable<CompositeRole> GetDBRolesMatchingADGroups(IEnumerable<Role> dbRoles, IEnumerable<GroupPrincipal> adGroups)
         {
-            var res = from dbRole in dbRoles
-                      join adGroup in adGroups on dbRole.RoleName equals adGroup.Name
-                      orderby dbRole.RoleName
-                      select new CompositeRole { ADGroup = adGroup, DBRole = dbRole };
-            return res;
+            return from dbRole in dbRoles
+                   join adGroup in adGroups on dbRole.RoleName equals adGroup.Name
+                   orderby dbRole.RoleName
+                   select new CompositeRole { ADGroup = adGroup, DBRole = dbRole };
         }
 
         private void AddRoleMembersIfNotExists(List<User> users, List<Role> roles, 
@@ -72,7 +70,7 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
             {
                 roles.Add(qr.DBRole);
 
-                ((Logger)LoggerHelper.Logger).LogInfo(String.Format("Load role:{0}", qr.DBRole.RoleName));
+                LoggerHelper.Logger.LogInfo(String.Format("Load role:{0}", qr.DBRole.RoleName));
 
                 try
                 {
@@ -94,7 +92,7 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
                 }
                 catch (Exception ex)
                 {
-                    ((Logger)LoggerHelper.Logger).LogInfo(String.Format("Skip role {0}. {1} : {2}", qr.DBRole.RoleName, ex.Message, ex.StackTrace));
+                    LoggerHelper.Logger.LogInfo(String.Format("Skip role {0}. {1} : {2}", qr.DBRole.RoleName, ex.Message, ex.StackTrace));
                 }
             }
         }
@@ -111,16 +109,16 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
         {
             foreach (var qg in queryGroups)
             {
-                ((Logger)LoggerHelper.Logger).LogInfo(String.Format("Load group:{0}", qg.DBGroup.GroupName));
+                LoggerHelper.Logger.LogInfo(String.Format("Load group:{0}", qg.DBGroup.GroupName));
                 groups.Add(qg.DBGroup);
 
                 try
                 {
-                    var allGroups = qg.ADGroup.GetAllMembers();
+                    var allMembers = qg.ADGroup.GetAllMembers();
                     // Matching is on UserId against the directory Guid. A user listed twice in a
                     // nested group gets the same group added twice.
                     var queryFoundUsers = (from dbUser in users
-                                           join adUser in allGroups on dbUser.UserId equals adUser.Guid
+                                           join adUser in allMembers on dbUser.UserId equals adUser.Guid
                                            select dbUser);
                     foreach (var userFound in queryFoundUsers)
                     {
@@ -129,7 +127,7 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
                 }
                 catch (Exception ex)
                 {
-                    ((Logger)LoggerHelper.Logger).LogInfo(String.Format("Skip group {0}. {1} : {2}", qg.DBGroup.GroupName, ex.Message, ex.StackTrace));
+                    LoggerHelper.Logger.LogInfo(String.Format("Skip group {0}. {1} : {2}", qg.DBGroup.GroupName, ex.Message, ex.StackTrace));
                 }
             }
         }
@@ -158,13 +156,13 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
                 // On a domain context the name is DOMAIN\account, taken by translating the SID;
                 // otherwise the bare name is used. A null name throws at ToLower and the user is
                 // skipped.
-                var value = _principalContext.ContextType == ContextType.Domain ? found.Sid.Translate(typeof(NTAccount)).Value : found.Name;
+                var userName = _principalContext.ContextType == ContextType.Domain ? found.Sid.Translate(typeof(NTAccount)).Value : found.Name;
 
                 var user = EntityFactory.CreateUser();
                 // A missing Guid becomes Guid.Empty.
                 user.UserId = found.Guid ?? Guid.Empty;
-                user.UserName = value;
-                user.LoweredUserName = value.ToLower();
+                user.UserName = userName;
+                user.LoweredUserName = userName.ToLower();
                 // LastLogon is always null here, so this stores DateTime.MinValue.
                 user.LastActivityDate = found.LastLogon ?? DateTime.MinValue;
                 user.Membership.Email = found.EmailAddress;
@@ -179,7 +177,7 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
             }
             catch (Exception ex)
             {
-                ((Logger)LoggerHelper.Logger).LogError(String.Format("Skip user: {0}. {1} {2}", found.Name, ex.Message, ex.StackTrace));
+                LoggerHelper.Logger.LogError(String.Format("Skip user: {0}. {1} {2}", found.Name, ex.Message, ex.StackTrace));
             }
             return null;
         }

@@ -2,7 +2,6 @@ using System.DirectoryServices.AccountManagement;
 using System.Collections.Generic;
 using System.Linq;
 using Authentication.Utils;
-using ProjectBase.Tools.Logging;
 
 namespace UserManagement.Data.ActiveDirectory.Repositories
 {
@@ -21,14 +20,12 @@ namespace UserManagement.Data.ActiveDirectory.Repositories
         /// </summary>
         public List<GroupPrincipal> GetGroups()
         {
-            ((Logger)LoggerHelper.Logger).LogInfo("Loading all groups...");
+            LoggerHelper.Logger.LogInfo("Loading all groups...");
 
             using var groupPrincipal = new GroupPrincipal(_principalContext) { Name = "*" };
             using var principalSearcher = new PrincipalSearcher(groupPrincipal);
             using var searchResult = principalSearcher.FindAll();
-            var groups = searchResult.OfType<GroupPrincipal>().ToList();
-
-            return groups;
+            return searchResult.OfType<GroupPrincipal>().ToList();
         }
     }
 }

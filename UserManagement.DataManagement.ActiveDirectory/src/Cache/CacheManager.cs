@@ -46,7 +46,7 @@ namespace UserManagement.DataManagement.ActiveDirectory.Cache
                 if (IsCacheLoaded)
                     return;
 
-                IsCacheLoaded = false; ;
+                IsCacheLoaded = false;
                 // Roles and groups from the database cache are passed in. If GetAll throws,
                 // IsCacheLoaded stays false and the next access retries the load.
                 _activeDirectoryRepository.GetAll(_cacheManager.Roles, _cacheManager.Groups, out _cachedUsers, out _cachedRoles, out _cachedGroups);

@@ -75,8 +75,7 @@ namespace UserManagement.DataManagement.ActiveDirectory.DataManagers
 
         private IEnumerable<User> FilterUserInDb(IEnumerable<User> users)
         {
-            var filteredUsers = users.Where(u => _factory.UserDataManager.Get(u.UserName) != null);
-            return filteredUsers;
+            return users.Where(u => _factory.UserDataManager.Get(u.UserName) != null);
         }
     }
 }

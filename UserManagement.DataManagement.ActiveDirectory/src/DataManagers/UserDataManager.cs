@@ -182,18 +182,16 @@ namespace UserManagement.DataManagement.ActiveDirectory.DataManagers
             var user = _factory.UserDataManager.Get(userName);
             if (user == null) return false;
 
-            var roles = user.Roles;
             var formAuthRole = "FormOnlyAuthentication";
             // The role name is compared case-sensitively.
-            return roles.Any(r => r.RoleName ==  formAuthRole);
+            return user.Roles.Any(r => r.RoleName ==  formAuthRole);
         }
         private IEnumerable<User> GetFormAuthentifiedUsers()
         {
             var users = _factory.UserDataManager.GetAll();
 
-            var formAuthentified = users.Where(u => IsKnownFormUser(u.UserName) ||
-                                      u.Roles.Any(r => r.RoleName ==  "FormOnlyAuthentication"));
-            return formAuthentified;
+            return users.Where(u => IsKnownFormUser(u.UserName) ||
+                                    u.Roles.Any(r => r.RoleName ==  "FormOnlyAuthentication"));
         }
     }
 }
