@@ -206,12 +206,12 @@ namespace Authentication
 
             if (formAuthentified)
             {
-                var formOnlAuthenticationRole = this.GetRole("FormOnlyAuthentication");
-                if (formOnlAuthenticationRole == null)
+                var formOnlyAuthenticationRole = this.GetRole("FormOnlyAuthentication");
+                if (formOnlyAuthenticationRole == null)
                 {
                     throw new InvalidOperationException("The form authentified role does not exist.");
                 }
-                newUser.Roles.Add(formOnlAuthenticationRole);
+                newUser.Roles.Add(formOnlyAuthenticationRole);
             }
 
             try
@@ -368,7 +368,7 @@ namespace Authentication
 
         private User CreateUser(UserLogic user)
         {
-            var userResult = new User
+            return new User
             {
                 Username = user.UserName,
                 Roles = user.Roles.Select(s => s.RoleName).ToArray(),
@@ -376,7 +376,6 @@ namespace Authentication
                 LastLoginDate = user.LastLoginDate,
                 Email = user.Email
             };
-            return userResult;
         }
 
         /// <summary>
@@ -416,12 +415,7 @@ namespace Authentication
 
         private UserLogic GetUser(string username)
         {
-            var user = _service.GetUser(username);
-            if (user == null)
-            {
-                return null;
-            }
-            return user;
+            return _service.GetUser(username);
         }
 
         public User GetUserByToken(string token)
@@ -872,7 +866,7 @@ namespace Authentication
         public Right[] GetRoleRights(string rolename)
         {
             var role = this.GetRole(rolename);
-            return role.Rights.Where(x => x.ObjectId == null).Select(x => new Right { ObjectType = x.ObjectType, Details = x.Details.Select(d => new RightDetailResponse { ObjectScope = d.ObjectScope.ToString(), Operation = d.OperationString.ToString() }).ToArray() }).ToArray();
+            return role.Rights.Where(x => x.ObjectId == null).Select(x => new Right { ObjectType = x.ObjectType, Details = x.Details.Select(d => new RightDetailResponse { ObjectScope = d.ObjectScope.ToString(), Operation = d.OperationString }).ToArray() }).ToArray();
         }
 
         /// <summary>
@@ -944,8 +938,8 @@ namespace Authentication
         {
             try
             {
-                var createGroup = _service.CreateGroup(groupName);
-                createGroup.Save();
+                var group = _service.CreateGroup(groupName);
+                group.Save();
             }
             catch (CreateException)
             {
@@ -1115,12 +1109,11 @@ namespace Authentication
 
         private EnumEntry CreateEnum(Type enumType, string fieldName)
         {
-            var entry = new EnumEntry
+            return new EnumEntry
             {
                 Name = fieldName,
                 Values = Enum.GetValues(enumType).Cast<object>().Select(s => s.ToString()).ToArray()
             };
-            return entry;
         }
 
         private bool IsReadonlyRole(string roleName)

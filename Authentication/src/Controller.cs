@@ -83,9 +83,9 @@ namespace Authentication
                            var domainName = ipGlobalProperties.DomainName;
                                 var principalContext =
                                            new System.DirectoryServices.AccountManagement.PrincipalContext(System.DirectoryServices.AccountManagement.ContextType.Domain, domainName);
-                            IDataManager idataManager = _container.Resolve<UserManagement.Core.Data.DataManagement.IDataManager>(Arguments.FromProperties(new { context = principalContext }));
+                            IDataManager dataManager = _container.Resolve<IDataManager>(Arguments.FromProperties(new { context = principalContext }));
                             _service = _container.Resolve<LogicService>(
-                                Arguments.FromProperties(new { dataManager = idataManager }));
+                                Arguments.FromProperties(new { dataManager = dataManager }));
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -147,8 +147,7 @@ namespace Authentication
 
                     // Waits on the token's handle rather than sleeping, so cancellation ends the
                     // one-second pause early.
-                    cancellationToken.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(1e3));
-                    continue;
+                    cancellationToken.WaitHandle.WaitOne(TimeSpan.FromSeconds(1));
                 }
             }
         }

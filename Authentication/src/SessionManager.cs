@@ -133,8 +133,7 @@ namespace Authentication
 
         public void InvalidateSessionsOfUserExceptToken(string token, string username)
         {
-            var sessions = GetSessions(username);
-            foreach (var session in sessions)
+            foreach (var session in GetSessions(username))
             {
                 if (session.Token != token)
                 {
@@ -149,8 +148,7 @@ namespace Authentication
         /// </summary>
         public void ChangeRolesForUser(string username, string[] roles)
         {
-            var sessions = GetSessions(username);
-            foreach (var session in sessions)
+            foreach (var session in GetSessions(username))
             {
                 session.User.Roles = roles;
             }
@@ -158,8 +156,7 @@ namespace Authentication
 
         public void ChangeGroupsForUser(string username, string[] groups)
         {
-            var sessions = GetSessions(username);
-            foreach (var session in sessions)
+            foreach (var session in GetSessions(username))
             {
                 session.User.Groups = groups;
             }
@@ -189,9 +186,7 @@ namespace Authentication
 
         public Session GetSession(string token)
         {
-            var copy = GetSessions();
-
-            var session = copy.FirstOrDefault(s => s.Token == token);
+            var session = GetSessions().FirstOrDefault(s => s.Token == token);
             
             if (session == null)
             {

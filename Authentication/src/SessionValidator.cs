@@ -16,10 +16,10 @@ namespace Authentication
                 throw new FaultException<InvalidTokenFault>(new InvalidTokenFault("Invalid token parameter"), "Invalid token parameter");
             }
 
-            Session remoteUser = null;
+            Session session = null;
             try
             {
-                remoteUser = SessionManager.Instance.GetSession(token);
+                session = SessionManager.Instance.GetSession(token);
             }
             catch (SessionExpiredException)
             {
@@ -27,7 +27,7 @@ namespace Authentication
                 throw new FaultException<SessionExpiredFault>(new SessionExpiredFault("Token has expired"));
             }
 
-            return remoteUser;
+            return session;
         }
 
         /// <summary>
@@ -44,8 +44,7 @@ namespace Authentication
         /// </summary>
         public static int GetRemainingSessionTimeAndValidate(string token)
         {
-            Session remoteUser = GetSessionAndValidate(token);
-            return remoteUser.RemainingSessionTime;
+            return GetSessionAndValidate(token).RemainingSessionTime;
         }
     }
 }
